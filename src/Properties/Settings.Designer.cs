@@ -12,5 +12,26 @@ namespace ClinicalHelpdeskConnector.Properties {
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SiteID {
+            get {
+                return ((string)(this["SiteID"]));
+            }
+            set {
+                this["SiteID"] = value;
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("{26374419-5FD4-4C30-AE52-AEF43595C3B7}")]
+        public string ProductCode {
+            get {
+                return ((string)(this["ProductCode"]));
+            }
+        }
     }
 }
