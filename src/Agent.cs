@@ -373,7 +373,11 @@ namespace ClinicalHelpdeskConnector
         /// </summary>
         protected void Cleanup()
         {
-
+            // The worker has stopped the agent, so the panel shows its final states
+            if (!m_MainForm.IsClosing)
+            {
+                m_MainForm.UpdateStatusPanel();
+            }
         }
         /// <summary>
         /// Background worker completed, ancillary tasks,
@@ -533,8 +537,9 @@ namespace ClinicalHelpdeskConnector
                                 m_MainForm.ResetSiteIDButton.Enabled = true;
                                 m_MainForm.UninstallButton.Enabled = true;
                                 m_MainForm.Cursor = Cursors.Default;
-                                m_MainForm.ViewControlEnabled = true;
-                                m_MainForm.ViewEnabled = true;
+                                // The choices act on a running agent only, so they are disabled with it
+                                m_MainForm.ViewControlEnabled = false;
+                                m_MainForm.ViewEnabled = false;
                             });
                         }
                     }
