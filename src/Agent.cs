@@ -450,10 +450,10 @@ namespace ClinicalHelpdeskConnector
             try
             {
                 // From here on, id is passed to every data item call, so all status polling
-                // depends on this lookup succeeding.
+                // depends on a device id lookup succeeding.
                 DeviceIdentification[] devices = m_WebService.GetDeviceIds();
-                // Only the first device is used. An empty array throws here and leaves id null, so
-                // every later data item call in the loop passes a null id.
+                // Only the first device is used. An empty array throws here and leaves id null, and
+                // the poll below looks it up again until the agent answers.
                 id = devices[0];
                 m_MainForm.StatusMessage = "";
             }
@@ -554,6 +554,11 @@ namespace ClinicalHelpdeskConnector
                 // Check for agent status
                 try
                 {
+                    // The agent may not have answered the lookup above yet
+                    if (id == null)
+                    {
+                        id = m_WebService.GetDeviceIds()[0];
+                    }
                     // Check for connect to EnterpriseOnline on the enterprise server = false, disconnect = true
                     DataitemValue ENTERPRISE = m_WebService.GetDataitem("EnterpriseOnline", id);
                     // Check for remote company open to access (desktop server) = true

@@ -173,7 +173,7 @@ public class MainFormTests
     }
 
     [Fact]
-    public void NoAgentAnsweringShowsError()
+    public void NoAgentAnsweringShowsErrorUntilItAnswers()
     {
         MainForm form = Open("4711");
         string kernel = Path.Combine(form.ApplicationPath, "Connector", "EKernel.exe");
@@ -182,12 +182,15 @@ public class MainFormTests
         {
             form.AllowButton.PerformClick();
             Until(() => Describe(form) == "Terminate, View only, View and control; Helpdesk: Error; Remote session: Error; Unable to communicate with helpdesk-hub.example...");
-            Terminate(form);
         }
         finally
         {
             File.Move(kernel + ".away", kernel);
         }
+        // The agent answers only after the first lookup of its device
+        Process.Start(kernel);
+        Until(() => Describe(form) == "Terminate, View only, View and control; Helpdesk: Disconnected; Remote session: Disconnected; ");
+        Terminate(form);
     }
 
     [Fact]

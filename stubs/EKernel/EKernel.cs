@@ -55,23 +55,30 @@ class EKernel
                 XmlElement arguments = (XmlElement)body.FirstChild;
                 call = arguments.LocalName;
                 string ns = arguments.NamespaceURI, value;
+                // A data item belongs to a device: a call that names none is refused
+                bool refused = call.EndsWith("Dataitem") && arguments["id", ns] == null;
                 if (call == "GetDeviceIds")
                 {
                     answer = "<GetDeviceIdsResult><DeviceIdentification /></GetDeviceIdsResult>";
                 }
-                if (call == "GetDataitem")
+                if (call == "GetDataitem" && !refused)
                 {
                     string name = arguments["name", ns].InnerText;
                     items.TryGetValue(name, out value);
                     answer = "<GetDataitemResult><name>" + name + "</name><value>" + value + "</value></GetDataitemResult>";
                 }
-                if (call == "SetDataitem")
+                if (call == "SetDataitem" && !refused)
                 {
                     XmlElement item = arguments["item", ns];
                     Set(item["name", ns].InnerText, item["value", ns].InnerText);
                 }
-                answer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + body.NamespaceURI + "\"><soap:Body>"
-                    + "<" + call + "Response xmlns=\"" + ns + "\">" + answer + "</" + call + "Response></soap:Body></soap:Envelope>";
+                answer = "<" + call + "Response xmlns=\"" + ns + "\">" + answer + "</" + call + "Response>";
+                if (refused)
+                {
+                    context.Response.StatusCode = 500;
+                    answer = "<soap:Fault><faultcode>soap:Client</faultcode><faultstring>No device is named</faultstring></soap:Fault>";
+                }
+                answer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + body.NamespaceURI + "\"><soap:Body>" + answer + "</soap:Body></soap:Envelope>";
                 context.Response.ContentType = "text/xml; charset=utf-8";
             }
             // The proxy reads no chunked answer, so the length goes first
