@@ -173,6 +173,7 @@ namespace ClinicalHelpdeskConnector
                 {
                     m_Logger.Log("Encountered exception while disposing", e, Logger.LogType.WARN);
                 }
+                disposed = true;
             }
         }
 
@@ -306,10 +307,11 @@ namespace ClinicalHelpdeskConnector
                 });
             }
             // m_ADS is null before DoWork creates it and after shutdown, and in that case the
-            // control state is left unchanged.
-            if (m_ADS != null)
+            // control state is left unchanged. The worker may null it meanwhile, so it is read once.
+            VNCServer ads = m_ADS;
+            if (ads != null)
             {
-                m_ADS.SetControlState(controlState);
+                ads.SetControlState(controlState);
             }
             if (!m_MainForm.IsClosing)
             {
