@@ -8,10 +8,10 @@ namespace ClinicalHelpdeskConnector
     {
         /// <summary>
         /// One static field is shared by every instance and every static call. Each call reopens
-        /// the file in append mode and closes it again.
+        /// the file in append mode and closes it again, also when a write fails.
         /// </summary>
         protected static volatile StreamWriter m_LogStream;
-        protected static string ApplicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).TrimStart("file:\\".ToCharArray());
+        protected static string ApplicationPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().EscapedCodeBase).LocalPath);
         protected static string LOG_FILE_PATH = ApplicationPath + "//LORVIRA.log";
 
         protected string m_System;
@@ -44,12 +44,14 @@ namespace ClinicalHelpdeskConnector
             // throws to the caller.
             try
             {
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                // Line format is the local time in the current culture's format, two spaces, the
-                // severity, then "system: message".
-                m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + system + ": " + log);
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    // Line format is the local time in the current culture's format, two spaces, the
+                    // severity, then "system: message".
+                    m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + system + ": " + log);
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception e)
@@ -67,12 +69,14 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + system + ": " + log + " (" + e.Source + ": " + e.Message + ")");
-                m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
-                m_LogStream.WriteLine("");
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + system + ": " + log + " (" + e.Source + ": " + e.Message + ")");
+                    m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
+                    m_LogStream.WriteLine("");
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception ex)
@@ -85,10 +89,12 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + system + ": " + log);
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + system + ": " + log);
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception e)
@@ -104,12 +110,14 @@ namespace ClinicalHelpdeskConnector
                 String exSource = e.Source;
 
 
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + system + ": " + log + " (" + e.Source + ": " + e.Message + ")");
-                m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
-                m_LogStream.WriteLine("");
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + system + ": " + log + " (" + e.Source + ": " + e.Message + ")");
+                    m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
+                    m_LogStream.WriteLine("");
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception ex)
@@ -123,10 +131,12 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + m_System + ": " + log);
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + m_System + ": " + log);
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception e)
@@ -139,10 +149,12 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + m_System + ": " + log);
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + m_System + ": " + log);
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception e)
@@ -155,12 +167,14 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + m_System + ": " + log + " (" + e.Source + ": " + e.Message + ")");
-                m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
-                m_LogStream.WriteLine("");
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + Logger.LogType.INFO.ToString() + " " + m_System + ": " + log + " (" + e.Source + ": " + e.Message + ")");
+                    m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
+                    m_LogStream.WriteLine("");
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception ex)
@@ -175,12 +189,14 @@ namespace ClinicalHelpdeskConnector
             {
                 String exSource = e.Source;
 
-                m_LogStream = File.AppendText(LOG_FILE_PATH);
-                m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + m_System + ": " + log + " (" + e.Source + ": " + e.Message + ")");
-                m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
-                m_LogStream.WriteLine("");
-                m_LogStream.Flush();
-                m_LogStream.Close();
+                using (m_LogStream = File.AppendText(LOG_FILE_PATH))
+                {
+                    m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + m_System + ": " + log + " (" + e.Source + ": " + e.Message + ")");
+                    m_LogStream.WriteLine("Stacktrace: " + e.StackTrace);
+                    m_LogStream.WriteLine("");
+                    m_LogStream.Flush();
+                    m_LogStream.Close();
+                }
 
             }
             catch (Exception ex)

@@ -51,7 +51,7 @@ namespace ClinicalHelpdeskConnector
         /// </summary>
         public string ApplicationPath
         {
-            get { return Path.GetDirectoryName(new Uri(typeof(MainForm).Assembly.CodeBase).LocalPath); }
+            get { return Path.GetDirectoryName(new Uri(typeof(MainForm).Assembly.EscapedCodeBase).LocalPath); }
         }
         public bool IsClosing
         {
