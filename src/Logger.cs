@@ -107,9 +107,6 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                String exSource = e.Source;
-
-
                 using (m_LogStream = File.AppendText(LOG_FILE_PATH))
                 {
                     m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + system + ": " + log + " (" + e.Source + ": " + e.Message + ")");
@@ -187,8 +184,6 @@ namespace ClinicalHelpdeskConnector
         {
             try
             {
-                String exSource = e.Source;
-
                 using (m_LogStream = File.AppendText(LOG_FILE_PATH))
                 {
                     m_LogStream.WriteLine(DateTime.Now + "  " + type.ToString() + " " + m_System + ": " + log + " (" + e.Source + ": " + e.Message + ")");
