@@ -466,9 +466,6 @@ namespace ClinicalHelpdeskConnector
             }
             while (true)
             {
-                // i is always 0, so the progress value carries nothing. Only the tick matters,
-                // because it triggers UpdateStatusPanel.
-                int i = 0;
                 // Perform a break if cancel has been pressed
                 if (worker.CancellationPending == true)
                 {
@@ -619,8 +616,9 @@ namespace ClinicalHelpdeskConnector
                 // Wait for the delay
                 Thread.Sleep(500);
                 // ProgressChanged is raised through the synchronization context captured when
-                // RunWorkerAsync was called, not on this worker thread.
-                worker.ReportProgress(i);
+                // RunWorkerAsync was called, not on this worker thread. The progress value carries
+                // nothing; only the tick matters, because it triggers UpdateStatusPanel.
+                worker.ReportProgress(0);
             }
         }
     }
