@@ -275,7 +275,7 @@ namespace ClinicalHelpdeskConnector
         /// by executing the modify method in a separate thread, stopping
         /// the GUI focus
         /// </summary>
-        /// <param name="ControlState"></param>
+        /// <param name="controlState"></param>
         public void SetDesktopServerControl(MainForm.DesktopServerControlState controlState)
         {
             m_Logger.Log("SetDesktopServerControl() called...", Logger.LogType.DEBUG);
@@ -492,8 +492,8 @@ namespace ClinicalHelpdeskConnector
                     try
                     {
                         // Try to clean up and shutdown the ADS server
-                        DataitemValue DSIP = m_WebService.GetDataitem("RemoteSessionInProgress", id);
-                        DataitemValue STORE = m_WebService.GetDataitem("StopRemoteSessions", id);
+                        DataitemValue SESSIONINPROGRESS = m_WebService.GetDataitem("RemoteSessionInProgress", id);
+                        DataitemValue STOPSESSIONS = m_WebService.GetDataitem("StopRemoteSessions", id);
                         DataitemValue NEEDHELP = m_WebService.GetDataitem("NeedHelp", id);
 
                         // NeedHelp is always cleared. StopRemoteSessions is raised only when a
@@ -502,11 +502,11 @@ namespace ClinicalHelpdeskConnector
                         NEEDHELP.value = "0";
                         NEEDHELP.timestamp = DateTime.Now;
                         m_WebService.SetDataitem(NEEDHELP, id);
-                        if (DSIP.value == "1")
+                        if (SESSIONINPROGRESS.value == "1")
                         {
-                            STORE.value = "1";
-                            STORE.timestamp = DateTime.Now;
-                            m_WebService.SetDataitem(STORE, id);
+                            STOPSESSIONS.value = "1";
+                            STOPSESSIONS.timestamp = DateTime.Now;
+                            m_WebService.SetDataitem(STOPSESSIONS, id);
                             // Delay to disconnect
                             Thread.Sleep(7000);
                         }
@@ -561,7 +561,7 @@ namespace ClinicalHelpdeskConnector
                     // Check for connect to EnterpriseOnline on the enterprise server = false, disconnect = true
                     DataitemValue ENTERPRISE = m_WebService.GetDataitem("EnterpriseOnline", id);
                     // Check for remote company open to access (desktop server) = true
-                    DataitemValue RD = m_WebService.GetDataitem("RemoteSessionInProgress", id);
+                    DataitemValue SESSIONINPROGRESS = m_WebService.GetDataitem("RemoteSessionInProgress", id);
 
 
                     // Any value other than "0" counts as connected, including a null value.
@@ -573,7 +573,7 @@ namespace ClinicalHelpdeskConnector
                     {
                         m_EnterpriseState = MainForm.ConnectionState.Connected;
                     }
-                    if (RD.value == "0")
+                    if (SESSIONINPROGRESS.value == "0")
                     {
                         m_RemoteSessionState = MainForm.ConnectionState.Disconnected;
                     }
